@@ -1,0 +1,26 @@
+using System.Text.RegularExpressions;
+using FennoNor.Utility.RegexExtensions;
+using Xunit;
+
+namespace FennoNor.Utility.Tests
+{
+    public class CustomRegexTests
+    {
+        private const string Pattern = @"(?<num>\d+)(?<unit>[a-z]+)?";
+
+        [Fact]
+        public void BlockIsKeptWhenItsGroupMatchedAndDroppedWhenNot()
+        {
+            var regex = new CustomRegex(Pattern, "$(${unit}?=<)${num}$(${unit}?=>)");
+            Assert.Equal("<12> and 7", regex.Replace("12kg and 7"));
+        }
+
+        [Fact]
+        public void TemplateWithoutBlockReplacesAsRegexReplace()
+        {
+            var regex = new CustomRegex(Pattern, "${unit}:${num}:${num}");
+            Assert.Equal(Regex.Replace("12kg and 7", Pattern, "${unit}:${num}:${num}"), regex.Replace("12kg and 7"));
+        }
+
+    }
+}
