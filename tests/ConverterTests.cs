@@ -74,6 +74,15 @@ namespace FennoNor.Utility.Tests
         }
 
         [Fact]
+        public void CompositeUnitsMultiplyEveryTerm()
+        {
+            Assert.Equal(1000, converter.Convert(kW, W, 1));
+            Assert.Equal(3600, converter.Convert(h, s, 1));
+            Assert.Equal(3600000, converter.Convert("kW*h", "W*s", 1));
+            Assert.Equal(2, converter.Convert("W*s", "kW*h", 7200000).Value, 9);
+        }
+
+        [Fact]
         public void FailedRequestGivesNullAndBadRequestWarning()
         {
             Assert.Null(converter.Convert(km, LibId.GetULongId(56, 99), 1));

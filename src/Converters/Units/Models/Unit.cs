@@ -52,9 +52,7 @@ namespace FennoNor.Utility.Converters.Units.Models
                     if (r != null)
                     {
                         var ff = fromUnit.MathExpression[i].GetRatio;
-                        // This keeps only the last term's product rather than multiplying all
-                        // terms.
-                        ratio = ff * r;
+                        ratio *= ff * r;
                     }
                     else
                     {
