@@ -22,5 +22,14 @@ namespace FennoNor.Utility.Tests
             Assert.Equal(Regex.Replace("12kg and 7", Pattern, "${unit}:${num}:${num}"), regex.Replace("12kg and 7"));
         }
 
+        [Fact]
+        public void EveryOccurrenceOfAGroupTokenIsReplaced()
+        {
+            var regex = new CustomRegex(Pattern, "$(${unit}?=<)${num}$(${unit}?=>)|${num}${unit}${unit}");
+            Assert.Equal("<12>|12kgkg and 7|7", regex.Replace("12kg and 7"));
+            // A value holding its own token is put in once, not expanded again.
+            regex = new CustomRegex(@"(?<t>\$\{t\})", "$(${t}?=[)${t}${t}$(${t}?=])");
+            Assert.Equal("[${t}${t}]", regex.Replace("${t}"));
+        }
     }
 }

@@ -74,24 +74,17 @@ namespace FennoNor.Utility.RegexExtensions
                             background += dif;
                         }
                     }
-                    // Unmatched group tokens are dropped from the template; only the first
-                    // occurrence of each is removed.
+                    // Unmatched group tokens are dropped from the template; every occurrence of
+                    // each is removed.
                     foreach (var groupName in groupNames)
                     {
-                        var index = -1;
-                        if ((index = tempReplacement.IndexOf(groupName)) >= 0) 
-                            tempReplacement = tempReplacement.Remove(index, groupName.Length);
+                        tempReplacement = tempReplacement.Replace(groupName, "");
                     }
-                    // Only the first occurrence of each matched token is substituted with the
-                    // group value.
+                    // Every occurrence of each matched token is substituted with the group value
+                    // in one pass, so a value holding its own token is not expanded again.
                     foreach (var name in groupValues.Keys)
                     {
-                        var index = -1;
-                        if ((index = tempReplacement.IndexOf(name)) >= 0)
-                        {
-                            tempReplacement = tempReplacement.Remove(index, name.Length);
-                            tempReplacement = tempReplacement.Insert(index, groupValues[name]);
-                        }
+                        tempReplacement = tempReplacement.Replace(name, groupValues[name]);
                     }
                     return tempReplacement;
                 }));
