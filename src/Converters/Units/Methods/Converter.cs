@@ -13,9 +13,9 @@ namespace FennoNor.Utility.Converters.Units.Methods
     {
         /// <summary>
         /// Looks up both units by numeric id and returns the converted value, or null when either
-        /// unit is unknown or the units cannot be converted.
+        /// unit is unknown or the units cannot be converted. isRepeated permits one cache refresh.
         /// </summary>
-        public static double? Convert(ulong fromUnitSMID, ulong toUnitSMID, double value)
+        public static double? Convert(ulong fromUnitSMID, ulong toUnitSMID, double value, bool isRepeated = true)
         {
             if (CacheManager.Instance != null)
             {
@@ -25,7 +25,7 @@ namespace FennoNor.Utility.Converters.Units.Methods
                 var units = CacheManager.Instance.GetUnits(ulongCodes);
 
                 // A count lower than the number of distinct ids means at least one unit is
-                // missing, so the cache is refreshed and the lookup is retried.
+                // missing, so the cache is refreshed and the lookup is retried once.
                 if (units.Count == ulongCodes.Count)
                 {
                     if (units.TryGetValue(fromUnitSMID, out var fromUnit) && units.TryGetValue(toUnitSMID, out var toUnit))
@@ -42,7 +42,7 @@ namespace FennoNor.Utility.Converters.Units.Methods
                     }
                     return null;
                 }
-                else
+                else if (isRepeated)
                 {
                     Alert alert;
                     // The single-item key takes precedence, and the list key is used only when it
@@ -73,13 +73,14 @@ namespace FennoNor.Utility.Converters.Units.Methods
                     }
 
                     // Retries the lookup against the refreshed cache.
-                    var convertedValue = Convert(fromUnitSMID, toUnitSMID, value);
+                    var convertedValue = Convert(fromUnitSMID, toUnitSMID, value, false);
                     if (convertedValue != null)
                     {
                         return convertedValue;
                     }
                     return null;
                 }
+                return null;
             }
             else
             {
@@ -90,8 +91,9 @@ namespace FennoNor.Utility.Converters.Units.Methods
 
         /// <summary>
         /// Looks up units by code. A code can map to several units, so every pairing is tried.
+        /// isRepeated permits one cache refresh.
         /// </summary>
-        public static double? Convert(string fromUnitStr, string toUnitStr, double value)
+        public static double? Convert(string fromUnitStr, string toUnitStr, double value, bool isRepeated = true)
         {
             if (CacheManager.Instance != null)
             {
@@ -125,7 +127,7 @@ namespace FennoNor.Utility.Converters.Units.Methods
                     }
                     return null;
                 }
-                else
+                else if (isRepeated)
                 {
 
                     // Both keys must be present to refresh by code. If either is missing, the
@@ -146,13 +148,14 @@ namespace FennoNor.Utility.Converters.Units.Methods
                     }
 
                     // Retries the lookup against the refreshed cache.
-                    var convertedValue = Convert(fromUnitStr, toUnitStr, value);
+                    var convertedValue = Convert(fromUnitStr, toUnitStr, value, false);
                     if (convertedValue != null)
                     {
                         return convertedValue;
                     }
                     return null;
                 }
+                return null;
             }
             else
             {
