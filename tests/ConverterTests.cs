@@ -23,7 +23,7 @@ namespace FennoNor.Utility.Tests
         private readonly InMemoryUmkb kb = new InMemoryUmkb();
         private readonly ListLogger logger = new ListLogger();
         private readonly Converter converter;
-        private readonly ulong km, m, cm, h, s, kW, W;
+        private readonly ulong km, m, cm, h, s, kW, W, kWh, Ws;
 
         public ConverterTests()
         {
@@ -34,8 +34,8 @@ namespace FennoNor.Utility.Tests
             s = kb.AddUnit(56, 5, "s");
             kW = kb.AddUnit(56, 6, "kW");
             W = kb.AddUnit(56, 7, "W");
-            var kWh = kb.AddUnit(56, 8, "kW*h");
-            var Ws = kb.AddUnit(56, 9, "W*s");
+            kWh = kb.AddUnit(56, 8, "kW*h");
+            Ws = kb.AddUnit(56, 9, "W*s");
             Relate(1901, 1, km, m, 1000);
             // Route 2 reads the other way: 1 m is 100 cm.
             Relate(1901, 2, cm, m, 100);
@@ -80,6 +80,20 @@ namespace FennoNor.Utility.Tests
             Assert.Equal(3600, converter.Convert(h, s, 1));
             Assert.Equal(3600000, converter.Convert("kW*h", "W*s", 1));
             Assert.Equal(2, converter.Convert("W*s", "kW*h", 7200000).Value, 9);
+        }
+
+        [Fact]
+        public void ReverseSearchFindsWhatTheForwardSearchMisses()
+        {
+            var Wh = kb.AddUnit(56, 10, "W*h");
+            var J = kb.AddUnit(56, 11, "J");
+            Relate(1901, 1, kWh, Wh, 1000);
+            Relate(1901, 1, Wh, Ws, 3600);
+            Relate(1901, 1, Ws, J, 1);
+            // Loads kW*h's and W*s's terms but not kW-W and h-s, so the search from J stops at W*s,
+            // whose terms do not convert to kW*h's, and only the search from kW*h finds J.
+            Assert.Equal(1000, converter.Convert(kWh, Wh, 1));
+            Assert.Equal(7200000, converter.Convert(kWh, J, 2).Value, 6);
         }
 
         [Fact]

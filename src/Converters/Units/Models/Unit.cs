@@ -126,11 +126,11 @@ namespace FennoNor.Utility.Converters.Units.Models
                 }
             }
 
-            // Falls back to searching from fromUnit towards this; path is shared, so units already
-            // visited are not searched again.
+            // Falls back to searching from fromUnit towards this with a fresh path, since this and
+            // the units visited above are in path; that search's factor is inverted.
             if (hardSearch)
             {
-                return fromUnit.GetUnitRatio(this, path, false);
+                return 1 / fromUnit.GetUnitRatio(this, null, false);
             }
             
             return null;
