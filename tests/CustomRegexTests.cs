@@ -20,6 +20,10 @@ namespace FennoNor.Utility.Tests
         {
             var regex = new CustomRegex(Pattern, "${unit}:${num}:${num}");
             Assert.Equal(Regex.Replace("12kg and 7", Pattern, "${unit}:${num}:${num}"), regex.Replace("12kg and 7"));
+            // Set after a template with a block, it drops that block.
+            regex = new CustomRegex(Pattern, "$(${unit}?=<)${num}");
+            regex.SetReplacement("${unit}:${num}:${num}");
+            Assert.Equal(Regex.Replace("12kg and 7", Pattern, "${unit}:${num}:${num}"), regex.Replace("12kg and 7"));
         }
 
         [Fact]

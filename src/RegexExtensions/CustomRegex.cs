@@ -99,11 +99,11 @@ namespace FennoNor.Utility.RegexExtensions
         /// </summary>
         private void DefineReplacement()
         {
+            replaceObjects = new List<AReplaceObject>();
             var match = Match(replacement,
                 @"(?n)(?<block>((?<open>(\$\()(?<cval>\$\{[^\$\{\}\(\)]+\})(?<cond>(\?=|=\?))(?<value>[^\)]*)))+(?<close-open>(\))+)*)(?(open)(?!))");
             if (match.Success)
             {
-                replaceObjects = new List<AReplaceObject>();
                 var tempMatch = match;
                 var lastIndex = 0;
                 // Fill returns the next match; an empty value marks the end of the matches.
