@@ -434,7 +434,12 @@ namespace FennoNor.Utility.Converters.Units.Models
                                     UnitString.Add(text, list = new List<Unit>());
                                 }
 
-                                list.Add(unit);
+                                // A unit may already be listed under its own name or by an earlier
+                                // search of the same text.
+                                if (!list.Contains(unit))
+                                {
+                                    list.Add(unit);
+                                }
                             }
                         }
                     }
