@@ -120,8 +120,8 @@ namespace FennoNor.Utility.RegexExtensions
         /// </summary>
         private Match Fill(Match match, List<AReplaceObject> replaceObjects, string replacement, ref int lastIndex)
         {
-            var cval = (string)null;
-            var cond = (string)null;
+            string cval = null;
+            string cond = null;
             var value = "";
             int? index = null;
             int? length = null;

@@ -45,7 +45,7 @@ namespace FennoNor.Utility.Converters.Units.Models
             if (MathExpression.Count >= 2 && fromUnit.MathExpression.Count >= 2 &&
                 MathExpression.Count == fromUnit.MathExpression.Count)
             {
-                var ratio = (double?) 1;
+                double? ratio = 1;
                 for (var i = 0; i < MathExpression.Count; i++)
                 {
                     var r = MathExpression[i].IdB.GetUnitRatio(fromUnit.MathExpression[i].IdB, path, false);

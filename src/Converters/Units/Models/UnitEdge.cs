@@ -40,7 +40,7 @@ namespace FennoNor.Utility.Converters.Units.Models
             switch (Value_B)
             {
                 case 1:
-                    return Value_C.Value * 1;
+                    return Value_C.Value;
                 case 2:
                     return 1 / Value_C.Value;
             }
