@@ -38,7 +38,7 @@ namespace FennoNor.Utility.RegexExtensions
         {
             if (replaceObjects != null && replaceObjects.Count > 0)
             {
-                return Regex.Replace(input, pattern, (match =>
+                return Regex.Replace(input, pattern, match =>
                 {
                     var tempReplacement = replacement;
                     var groupValues = new Dictionary<string, string>();
@@ -54,7 +54,7 @@ namespace FennoNor.Utility.RegexExtensions
                     // Running shift between block offsets recorded against the original template
                     // and positions in the edited copy; each removed block shrinks later offsets
                     // by its length minus any inserted text.
-                    var background = 0;
+                    var shift = 0;
                     foreach (var replaceObject in replaceObjects)
                     {
                         if (replaceObject is ReplaceObjectGroupCondition obj)
@@ -62,16 +62,16 @@ namespace FennoNor.Utility.RegexExtensions
                             // Blocks are processed in template order, so subtracting the
                             // accumulated shift keeps each recorded Index valid after earlier
                             // edits.
-                            tempReplacement = tempReplacement.Remove(obj.Index - background, obj.Length);
+                            tempReplacement = tempReplacement.Remove(obj.Index - shift, obj.Length);
                             var dif = obj.Length;
                             if (groupValues.ContainsKey(obj.ConditionValue))
                             {
                                 // For block "$(${g}?=ab)" of length 11 with g matched, 11 chars go
                                 // and "ab" goes in, so the shift grows by 9.
-                                tempReplacement = tempReplacement.Insert(obj.Index - background, obj.Values);
+                                tempReplacement = tempReplacement.Insert(obj.Index - shift, obj.Values);
                                 dif -= obj.Values.Length;
                             }
-                            background += dif;
+                            shift += dif;
                         }
                     }
                     // Unmatched group tokens are dropped from the template; every occurrence of
@@ -87,7 +87,7 @@ namespace FennoNor.Utility.RegexExtensions
                         tempReplacement = tempReplacement.Replace(name, groupValues[name]);
                     }
                     return tempReplacement;
-                }));
+                });
             }
             return Replace(input, replacement);
         }
@@ -145,9 +145,8 @@ namespace FennoNor.Utility.RegexExtensions
                             length = g.Length;
                             break;
                     }
-                    if (!(string.IsNullOrWhiteSpace(cval) == false && string.IsNullOrWhiteSpace(cond) == false &&
-                          string.IsNullOrWhiteSpace(value) == false && index.HasValue && length.HasValue)) continue;
-                    break;
+                    if (!string.IsNullOrWhiteSpace(cval) && !string.IsNullOrWhiteSpace(cond) &&
+                        !string.IsNullOrWhiteSpace(value) && index.HasValue && length.HasValue) break;
                 }
             }
             lastIndex = match.Index + match.Length;
