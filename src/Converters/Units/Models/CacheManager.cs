@@ -26,8 +26,8 @@ namespace FennoNor.Utility.Converters.Units.Models
         /// Owns the Unit graph: edges link Unit instances held here, so Clear drops the whole
         /// graph.
         /// </summary>
-        private Dictionary<ulong, Unit> UnitUlongIds { get; set; } = new Dictionary<ulong, Unit>();
-        private Dictionary<string, List<Unit>> UnitString { get; set; } = new Dictionary<string, List<Unit>>();
+        private Dictionary<ulong, Unit> UnitsById { get; set; } = new Dictionary<ulong, Unit>();
+        private Dictionary<string, List<Unit>> UnitsByName { get; set; } = new Dictionary<string, List<Unit>>();
 
         public CacheManager(IUmkbApiInterface umkbApiInterface, ILogger logger)
         {
@@ -37,8 +37,8 @@ namespace FennoNor.Utility.Converters.Units.Models
 
         public void Clear()
         {
-            UnitUlongIds.Clear();
-            UnitString.Clear();
+            UnitsById.Clear();
+            UnitsByName.Clear();
         }
 
         public Dictionary<ulong, Unit> GetUnits(IEnumerable<ulong> smids)
@@ -46,7 +46,7 @@ namespace FennoNor.Utility.Converters.Units.Models
             var dict = new Dictionary<ulong, Unit>();
             foreach (var smid in smids)
             {
-                if (UnitUlongIds.TryGetValue(smid, out var unit))
+                if (UnitsById.TryGetValue(smid, out var unit))
                 {
                     dict.Add(smid, unit);
                 }
@@ -60,7 +60,7 @@ namespace FennoNor.Utility.Converters.Units.Models
             var dict = new Dictionary<string, List<Unit>>();
             foreach (var name in unitNames)
             {
-                if (UnitString.TryGetValue(name, out var units))
+                if (UnitsByName.TryGetValue(name, out var units))
                 {
                     dict.Add(name, units);
                 }
@@ -75,7 +75,7 @@ namespace FennoNor.Utility.Converters.Units.Models
         public Alert UpdateCacheGetSemantics(HashSet<ulong> smids)
         {
             var list = smids.ToList();
-            foreach (var smid in UnitUlongIds.Keys)
+            foreach (var smid in UnitsById.Keys)
             {
                 list.Remove(smid);
             }
@@ -140,38 +140,38 @@ namespace FennoNor.Utility.Converters.Units.Models
                         Unit unitB = null;
                         // Units are created once per id and reused, so edges from several requests
                         // join into one graph.
-                        if (!UnitUlongIds.TryGetValue(plex.IdA, out unitA))
+                        if (!UnitsById.TryGetValue(plex.IdA, out unitA))
                         {
                             unitA = new Unit { ULongId = plex.IdA };
-                            UnitUlongIds.Add(plex.IdA, unitA);
+                            UnitsById.Add(plex.IdA, unitA);
                             if (res.Names.TryGetValue(plex.IdA, out var name))
                             {
                                 unitA.Name = name;
-                                if (UnitString.TryGetValue(name, out var units))
+                                if (UnitsByName.TryGetValue(name, out var units))
                                 {
                                     units.Add(unitA);
                                 }
                                 else
                                 {
-                                    UnitString.Add(name, new List<Unit> { unitA });
+                                    UnitsByName.Add(name, new List<Unit> { unitA });
                                 }
                             }
                         }
 
-                        if (!UnitUlongIds.TryGetValue(plex.IdB, out unitB))
+                        if (!UnitsById.TryGetValue(plex.IdB, out unitB))
                         {
                             unitB = new Unit { ULongId = plex.IdB };
-                            UnitUlongIds.Add(plex.IdB, unitB);
+                            UnitsById.Add(plex.IdB, unitB);
                             if (res.Names.TryGetValue(plex.IdB, out var name))
                             {
                                 unitB.Name = name;
-                                if (UnitString.TryGetValue(name, out var units))
+                                if (UnitsByName.TryGetValue(name, out var units))
                                 {
                                     units.Add(unitB);
                                 }
                                 else
                                 {
-                                    UnitString.Add(name, new List<Unit> { unitB });
+                                    UnitsByName.Add(name, new List<Unit> { unitB });
                                 }
                             }
 
@@ -278,38 +278,38 @@ namespace FennoNor.Utility.Converters.Units.Models
                     {
                         Unit unitA = null;
                         Unit unitB = null;
-                        if (!UnitUlongIds.TryGetValue(plex.IdA, out unitA))
+                        if (!UnitsById.TryGetValue(plex.IdA, out unitA))
                         {
                             unitA = new Unit { ULongId = plex.IdA };
-                            UnitUlongIds.Add(plex.IdA, unitA);
+                            UnitsById.Add(plex.IdA, unitA);
                             if (res.Names.TryGetValue(plex.IdA, out var name))
                             {
                                 unitA.Name = name;
-                                if (UnitString.TryGetValue(name, out var units))
+                                if (UnitsByName.TryGetValue(name, out var units))
                                 {
                                     units.Add(unitA);
                                 }
                                 else
                                 {
-                                    UnitString.Add(name, new List<Unit> { unitA });
+                                    UnitsByName.Add(name, new List<Unit> { unitA });
                                 }
                             }
                         }
 
-                        if (!UnitUlongIds.TryGetValue(plex.IdB, out unitB))
+                        if (!UnitsById.TryGetValue(plex.IdB, out unitB))
                         {
                             unitB = new Unit { ULongId = plex.IdB };
-                            UnitUlongIds.Add(plex.IdB, unitB);
+                            UnitsById.Add(plex.IdB, unitB);
                             if (res.Names.TryGetValue(plex.IdB, out var name))
                             {
                                 unitB.Name = name;
-                                if (UnitString.TryGetValue(name, out var units))
+                                if (UnitsByName.TryGetValue(name, out var units))
                                 {
                                     units.Add(unitB);
                                 }
                                 else
                                 {
-                                    UnitString.Add(name, new List<Unit> { unitB });
+                                    UnitsByName.Add(name, new List<Unit> { unitB });
                                 }
                             }
                         }
@@ -357,7 +357,7 @@ namespace FennoNor.Utility.Converters.Units.Models
         public Alert UpdateCacheGetConcepts(HashSet<string> texts)
         {
             var requestTexts = texts.ToList();
-            foreach (var text in UnitString.Keys)
+            foreach (var text in UnitsByName.Keys)
             {
                 requestTexts.Remove(text);
             }
@@ -425,13 +425,13 @@ namespace FennoNor.Utility.Converters.Units.Models
                     var alert = UpdateCacheGetSemanticsHard(unitIds);
                     foreach (var smid in conceptsDict.Keys)
                     {
-                        if (UnitUlongIds.TryGetValue(smid, out var unit))
+                        if (UnitsById.TryGetValue(smid, out var unit))
                         {
                             foreach (var text in conceptsDict[smid])
                             {
-                                if (!UnitString.TryGetValue(text, out var list))
+                                if (!UnitsByName.TryGetValue(text, out var list))
                                 {
-                                    UnitString.Add(text, list = new List<Unit>());
+                                    UnitsByName.Add(text, list = new List<Unit>());
                                 }
 
                                 // A unit may already be listed under its own name or by an earlier
